@@ -50,7 +50,8 @@ namespace EvneBex.Episerver.ProfileStoreSDK
       return default(T);
     }
     /// <summary>
-    /// Changes a in place. Keys only in b are copied across, and a registered function combines
+    /// Changes a in place. Keys only in b are copied across, nested dictionaries as copies so that b
+    /// is never changed, and a registered function combines
     /// values under a path such as "address.city". Two nested dictionaries are merged recursively
     /// with the extended prefix; otherwise a's value is kept, so the first merged dictionary wins.
     /// </summary>
@@ -69,6 +70,11 @@ namespace EvneBex.Episerver.ProfileStoreSDK
           {
             MergeDictionaries(prefix + bkey + ".", (Dictionary<string, object>)a[bkey], (Dictionary<string, object>)b[bkey]);
           }
+        }
+        else if (b[bkey]?.GetType() == typeof(Dictionary<string, object>))
+        {
+          a.Add(bkey, new Dictionary<string, object>());
+          MergeDictionaries(prefix + bkey + ".", (Dictionary<string, object>)a[bkey], (Dictionary<string, object>)b[bkey]);
         }
         else
         {
@@ -127,7 +133,7 @@ namespace EvneBex.Episerver.ProfileStoreSDK
 
       // Payloads are passed newest first, so for a key present in several profiles the newest
       // value is kept unless a merging function combines them.
-      lic.Payload = MergePayload(swlist.Cast<Profile<object>>().Select(p => p.Payload).ToList<dynamic>());
+      lic.Payload = MergePayload(swlist.Select(p => ((dynamic)p).Payload).ToList<dynamic>());
       return lic;
     }
 

@@ -117,12 +117,16 @@ namespace EvneBex.Episerver.ProfileStoreSDK.Tests
             var tool = new ProfileMergeTool();
             tool.PayloadMergingFunctions["address.city"] = (a, b) => a + "/" + b;
 
-            var payload = ((Profile<Dictionary<string, object>>)tool.MergeProfiles(new[] { older, newer })).Payload;
+            var merged = tool.MergeProfiles(new[] { older, newer });
+            var payload = ((Profile<Dictionary<string, object>>)merged).Payload;
             var address = (Dictionary<string, object>)payload["address"];
 
             Assert.Equal("silver", payload["tier"]);
             Assert.Equal("Bergen/Oslo", address["city"]);
             Assert.Equal("0150", address["zip"]);
+
+            var again = (Profile<Dictionary<string, object>>)tool.MergeProfiles(new[] { merged, older });
+            Assert.Equal("silver", again.Payload["tier"]);
         }
 
         [Fact]
