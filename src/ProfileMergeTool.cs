@@ -96,45 +96,45 @@ namespace EvneBex.Episerver.ProfileStoreSDK
     }
     public IProfile MergeProfiles(IEnumerable<IProfile> list)
     {
-      Profile<Dictionary<string, object>> lic = new Profile<Dictionary<string, object>>()
+      Profile<Dictionary<string, object>> merged = new Profile<Dictionary<string, object>>()
       {
         ContactInformation = list.SelectMany(p => p.ContactInformation).Distinct().ToList(),
         DeviceIds = list.SelectMany(p => p.DeviceIds).Distinct().ToList()
       };
       // Unset dates equal DateTime.MinValue and are excluded; if every profile is unset,
       // FirstOrDefault yields MinValue again.
-      lic.FirstSeen = list.Where(l => l.FirstSeen != DateTime.MinValue).OrderBy(l => l.FirstSeen).Select(l => l.FirstSeen).FirstOrDefault();
-      lic.LastSeen = list.Where(l => l.LastSeen != DateTime.MinValue).OrderByDescending(l => l.LastSeen).Select(l => l.LastSeen).FirstOrDefault();
-      lic.Visits = list.Sum(l => l.Visits);
+      merged.FirstSeen = list.Where(l => l.FirstSeen != DateTime.MinValue).OrderBy(l => l.FirstSeen).Select(l => l.FirstSeen).FirstOrDefault();
+      merged.LastSeen = list.Where(l => l.LastSeen != DateTime.MinValue).OrderByDescending(l => l.LastSeen).Select(l => l.LastSeen).FirstOrDefault();
+      merged.Visits = list.Sum(l => l.Visits);
       // Marks when the merge ran, in local time, not the update time of any input profile.
-      lic.UpdateTime = DateTime.Now;
-      lic.VisitorGroups = list.SelectMany(p => p.VisitorGroups).Distinct().ToList();
+      merged.UpdateTime = DateTime.Now;
+      merged.VisitorGroups = list.SelectMany(p => p.VisitorGroups).Distinct().ToList();
       // Newest first, so PickBestBet and MergePayload favour the most recently updated profile's
       // values.
-      var swlist = list.OrderByDescending(p => p.UpdateTime).ToList();
-      lic.Name = PickBestBet<string>(swlist, p => p.Name);
-      lic.Scope = this.Scope ?? PickBestBet<string>(swlist, p => p.Scope);
-      lic.ProfileManager = PickBestBet<string>(swlist, p => p.ProfileManager);
-      lic.Info = new UserInfo();
-      lic.Info.City = PickBestBet<string>(swlist, p => p.Info.City);
-      lic.Info.Company = PickBestBet<string>(swlist, p => p.Info.Company);
-      lic.Info.Country = PickBestBet<string>(swlist, p => p.Info.Country);
-      lic.Info.Email = PickBestBet<string>(swlist, p => p.Info.Email);
-      lic.Info.InferredCountry = PickBestBet<string>(swlist, p => p.Info.InferredCountry);
-      lic.Info.JobTitle = PickBestBet<string>(swlist, p => p.Info.JobTitle);
-      lic.Info.Mobile = PickBestBet<string>(swlist, p => p.Info.Mobile);
-      lic.Info.Phone = PickBestBet<string>(swlist, p => p.Info.Phone);
-      lic.Info.Picture = PickBestBet<string>(swlist, p => p.Info.Picture);
-      lic.Info.State = PickBestBet<string>(swlist, p => p.Info.State);
-      lic.Info.StreetAddress = PickBestBet<string>(swlist, p => p.Info.StreetAddress);
-      lic.Info.Website = PickBestBet<string>(swlist, p => p.Info.Website);
-      lic.Info.ZipCode = PickBestBet<string>(swlist, p => p.Info.ZipCode);
+      var newestFirst = list.OrderByDescending(p => p.UpdateTime).ToList();
+      merged.Name = PickBestBet<string>(newestFirst, p => p.Name);
+      merged.Scope = this.Scope ?? PickBestBet<string>(newestFirst, p => p.Scope);
+      merged.ProfileManager = PickBestBet<string>(newestFirst, p => p.ProfileManager);
+      merged.Info = new UserInfo();
+      merged.Info.City = PickBestBet<string>(newestFirst, p => p.Info.City);
+      merged.Info.Company = PickBestBet<string>(newestFirst, p => p.Info.Company);
+      merged.Info.Country = PickBestBet<string>(newestFirst, p => p.Info.Country);
+      merged.Info.Email = PickBestBet<string>(newestFirst, p => p.Info.Email);
+      merged.Info.InferredCountry = PickBestBet<string>(newestFirst, p => p.Info.InferredCountry);
+      merged.Info.JobTitle = PickBestBet<string>(newestFirst, p => p.Info.JobTitle);
+      merged.Info.Mobile = PickBestBet<string>(newestFirst, p => p.Info.Mobile);
+      merged.Info.Phone = PickBestBet<string>(newestFirst, p => p.Info.Phone);
+      merged.Info.Picture = PickBestBet<string>(newestFirst, p => p.Info.Picture);
+      merged.Info.State = PickBestBet<string>(newestFirst, p => p.Info.State);
+      merged.Info.StreetAddress = PickBestBet<string>(newestFirst, p => p.Info.StreetAddress);
+      merged.Info.Website = PickBestBet<string>(newestFirst, p => p.Info.Website);
+      merged.Info.ZipCode = PickBestBet<string>(newestFirst, p => p.Info.ZipCode);
 
 
       // Payloads are passed newest first, so for a key present in several profiles the newest
       // value is kept unless a merging function combines them.
-      lic.Payload = MergePayload(swlist.Select(p => ((dynamic)p).Payload).ToList<dynamic>());
-      return lic;
+      merged.Payload = MergePayload(newestFirst.Select(p => ((dynamic)p).Payload).ToList());
+      return merged;
     }
 
   }
