@@ -61,10 +61,10 @@ namespace EvneBex.Episerver.ProfileStoreSDK
       {
         if (a.ContainsKey(bkey))
         {
-          var n = prefix + bkey;
-          if (PayloadMergingFunctions.ContainsKey(n))
+          var path = prefix + bkey;
+          if (PayloadMergingFunctions.ContainsKey(path))
           {
-            a[bkey] = PayloadMergingFunctions[n].Invoke(a[bkey], b[bkey]);
+            a[bkey] = PayloadMergingFunctions[path].Invoke(a[bkey], b[bkey]);
           }
           else if (a[bkey] != null && b[bkey] != null && a[bkey].GetType() == b[bkey].GetType() && a[bkey].GetType() == typeof(Dictionary<string, object>))
           {
@@ -82,11 +82,11 @@ namespace EvneBex.Episerver.ProfileStoreSDK
         }
       }
     }
-    private dynamic MergePayload(List<dynamic> Payloads)
+    private dynamic MergePayload(List<dynamic> payloads)
     {
       // Null payloads are dropped, and the cast throws for any payload that is not a
       // Dictionary<string, object>.
-      var ps = Payloads.Where(p => p != null).Select(p => (Dictionary<string, object>)p).ToList();
+      var ps = payloads.Where(p => p != null).Select(p => (Dictionary<string, object>)p).ToList();
       Dictionary<string, object> result = new Dictionary<string, object>();
       foreach (var p in ps)
       {
