@@ -19,8 +19,8 @@ namespace EvneBex.Episerver.ProfileStoreSDK
         {
             // One clause per device id, joined with "or"; ids a and b give "DeviceId eq a or
             // DeviceId eq b", and a profile with no ids gives an empty string.
-            var DeviceIds = p.DeviceIds.Select(x => "DeviceId eq " + x);
-            return String.Join(" or ", DeviceIds);
+            var clauses = p.DeviceIds.Select(x => "DeviceId eq " + x);
+            return String.Join(" or ", clauses);
         }
         /// <summary>
         /// Creates a profile filter from a device id
